@@ -100,7 +100,6 @@ namespace Lannetra.Components.EBanking
                 return null;
             }
 
-            string result;
             // StringWriter reports UTF-16, so the XML declaration names utf-16 even though the
             // result is a .NET string.
             using (StringWriter stringWriter = new StringWriter())
@@ -219,9 +218,8 @@ namespace Lannetra.Components.EBanking
                     xmlWriter.Flush();
                     xmlWriter.Close();
                 }
-                result = stringWriter.ToString();
+                return stringWriter.ToString();
             }
-            return result;
         }
     }
 }
