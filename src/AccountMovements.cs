@@ -21,7 +21,7 @@ namespace Lannetra.Components.EBanking
         {
             // Uses the first camt format the bank lists in its parameter data. If the bank lists
             // none, this index fails before any order is built.
-            string camtDescriptor = (new AcctMvmtsSpecifiedPeriodCamt.Parameter(account.FindOptimalBPDSegment(AcctMvmtsSpecifiedPeriodCamt.Parameter.HBCICode))).AcctMvmtsSpecifiedPeriodCamt.Supported_Camt_DataFormats[0];
+            string camtDescriptor = new AcctMvmtsSpecifiedPeriodCamt.Parameter(account.FindOptimalBPDSegment(AcctMvmtsSpecifiedPeriodCamt.Parameter.HBCICode)).AcctMvmtsSpecifiedPeriodCamt.Supported_Camt_DataFormats[0];
 
             AcctMvmtsSpecifiedPeriodCamt order = new AcctMvmtsSpecifiedPeriodCamt(account);
             order.InsertOrderingAccount(account);
